@@ -9,6 +9,13 @@ namespace EasyPane.Native;
 /// </summary>
 internal sealed class HotkeyManager : IDisposable
 {
+    // RegisterHotKey 的修饰键
+    public const uint MOD_ALT = 0x0001;
+    public const uint MOD_CONTROL = 0x0002;
+    public const uint MOD_SHIFT = 0x0004;
+    public const uint MOD_WIN = 0x0008;
+    public const uint MOD_NOREPEAT = 0x4000;
+
     private readonly HwndSource _src;
     private readonly Dictionary<int, Action> _handlers = new();
 
