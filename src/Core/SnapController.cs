@@ -345,6 +345,8 @@ public sealed class SnapController : IDisposable
             PresetComboUsed = presetCombo;
             log.AppendLine($"布局热键 {i + 1}: {(combo == 0 ? "Alt" : combo == 1 ? "Ctrl+Alt" : "Alt+Shift")}+{i + 1}");
         }
+        // 一个都没注册上时为 -1
+        PresetComboUsed = presetCombo;
         log.AppendLine($"Win+Esc: {_hotkeys.Register(114, HotkeyManager.MOD_WIN | HotkeyManager.MOD_NOREPEAT, 27, () => { Paused = !Paused; PauseChanged?.Invoke(); })}");
         // 移动窗口：优先 Win+方向键，注册不上时改用 Win+Alt+方向键。
         bool r_left = _hotkeys.Register(110, HotkeyManager.MOD_WIN | HotkeyManager.MOD_NOREPEAT, 0x25, () => MoveFocusedWindow(0));
