@@ -43,7 +43,10 @@ internal static class UpdateService
         Directory.CreateDirectory(dir);
         var target = Path.Combine(dir, "EasyPane.exe");
 
-        using var resp = await Http.GetAsync(m.Url, HttpCompletionOption.ResponseHeadersRead)
+        // 只走 https：明文 http 下载的 exe 可能在半路被换掉
+        if (!Uri.TryCreate(m.Url, UriKind.Absolute, out var url) || url.Scheme != Uri.UriSchemeHttps)
+            throw new HttpRequestException("update url is not https: " + m.Url);
+        using var resp = await Http.GetAsync(url, HttpCompletionOption.ResponseHeadersRead)
                                    .ConfigureAwait(false);
         resp.EnsureSuccessStatusCode();
         var total = resp.Content.Headers.ContentLength ?? -1L;
@@ -62,10 +65,11 @@ internal static class UpdateService
         }
 
         // 用 cmd.exe 静默替换:
+        // chcp 65001 让 cmd 按 UTF-8 读后面的路径（脚本是 UTF-8 写的）
         // ping 等待进程退出 → taskkill → copy 覆盖 → 启动新版 → 删自身（%~f0 是批处理自身路径）
         var exe = Environment.ProcessPath ?? System.Diagnostics.Process.GetCurrentProcess().MainModule?.FileName!;
         var cmd = Path.Combine(dir, "update.cmd");
-        File.WriteAllText(cmd, "@echo off\r\nping 127.0.0.1 -n 3 >nul\r\ntaskkill /f /im EasyPane.exe >nul 2>&1\r\n"
+        File.WriteAllText(cmd, "@echo off\r\nchcp 65001 >nul\r\nping 127.0.0.1 -n 3 >nul\r\ntaskkill /f /im EasyPane.exe >nul 2>&1\r\n"
             + $"copy /y \"{target}\" \"{exe}\"\r\n"
             + $"start \"\" \"{exe}\"\r\ndel \"%~f0\"\r\n");
         System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(cmd)
