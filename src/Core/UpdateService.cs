@@ -39,13 +39,13 @@ internal static class UpdateService
     // 下载新版并起一条静默流程脚本：等当前进程退 → 覆盖 exe → 重启。返回脚本路径，调用方负责退出程序。
     public static async Task<string> DownloadAndPrepareRestartAsync(Manifest m, IProgress<double>? pct = null)
     {
+        // 只走 https：明文 http 下载的 exe 可能在半路被换掉
+        if (!Uri.TryCreate(m.Url, UriKind.Absolute, out var url) || url.Scheme != Uri.UriSchemeHttps)
+            throw new HttpRequestException("update url is not https: " + m.Url);
         var dir = Path.Combine(Path.GetTempPath(), "EasyPane-update");
         Directory.CreateDirectory(dir);
         var target = Path.Combine(dir, "EasyPane.exe");
 
-        // 只走 https：明文 http 下载的 exe 可能在半路被换掉
-        if (!Uri.TryCreate(m.Url, UriKind.Absolute, out var url) || url.Scheme != Uri.UriSchemeHttps)
-            throw new HttpRequestException("update url is not https: " + m.Url);
         using var resp = await Http.GetAsync(url, HttpCompletionOption.ResponseHeadersRead)
                                    .ConfigureAwait(false);
         resp.EnsureSuccessStatusCode();
