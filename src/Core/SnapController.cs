@@ -292,11 +292,11 @@ public sealed class SnapController : IDisposable
         if (zones.Length == 0) return;
         if (zone < 0) zone = 0;
 
-        int target2 = -1;
+        int targetZone = -1;
         if (dir == 0 || dir == 1) // 左右：按区域顺序移动
         {
             int t = dir == 1 ? zone + 1 : zone - 1;
-            if (t >= 0 && t < zones.Length) target2 = t;
+            if (t >= 0 && t < zones.Length) targetZone = t;
         }
         else // 上下：在同一列内找另一行
         {
@@ -313,13 +313,13 @@ public sealed class SnapController : IDisposable
                     if (Math.Abs(dy) < best)
                     {
                         best = Math.Abs(dy);
-                        target2 = z;
+                        targetZone = z;
                     }
             }
         }
 
-        if (target2 >= 0)
-            SnapWindow(target, zones[target2]);
+        if (targetZone >= 0)
+            SnapWindow(target, zones[targetZone]);
     }
     // -------- 热键注册 --------
     private void RegisterHotkeys()
