@@ -349,18 +349,18 @@ public sealed class SnapController : IDisposable
         PresetComboUsed = presetCombo;
         log.AppendLine($"Win+Esc: {_hotkeys.Register(114, HotkeyManager.MOD_WIN | HotkeyManager.MOD_NOREPEAT, 27, () => { Paused = !Paused; PauseChanged?.Invoke(); })}");
         // 移动窗口：优先 Win+方向键，注册不上时改用 Win+Alt+方向键。
-        bool r_left = _hotkeys.Register(110, HotkeyManager.MOD_WIN | HotkeyManager.MOD_NOREPEAT, 0x25, () => MoveFocusedWindow(0));
-        if (!r_left) { r_left = _hotkeys.Register(130, HotkeyManager.MOD_WIN | HotkeyManager.MOD_ALT | HotkeyManager.MOD_NOREPEAT, 0x25, () => MoveFocusedWindow(0)); if (r_left) MoveUsesAltFallback = true; }
-        log.AppendLine($"Win+Left(备用 Win+Alt+Left): {r_left}");
-        bool r_right = _hotkeys.Register(111, HotkeyManager.MOD_WIN | HotkeyManager.MOD_NOREPEAT, 0x27, () => MoveFocusedWindow(1));
-        if (!r_right) { r_right = _hotkeys.Register(131, HotkeyManager.MOD_WIN | HotkeyManager.MOD_ALT | HotkeyManager.MOD_NOREPEAT, 0x27, () => MoveFocusedWindow(1)); if (r_right) MoveUsesAltFallback = true; }
-        log.AppendLine($"Win+Right(备用 Win+Alt+Right): {r_right}");
-        bool r_up = _hotkeys.Register(112, HotkeyManager.MOD_WIN | HotkeyManager.MOD_NOREPEAT, 0x26, () => MoveFocusedWindow(2));
-        if (!r_up) { r_up = _hotkeys.Register(132, HotkeyManager.MOD_WIN | HotkeyManager.MOD_ALT | HotkeyManager.MOD_NOREPEAT, 0x26, () => MoveFocusedWindow(2)); if (r_up) MoveUsesAltFallback = true; }
-        log.AppendLine($"Win+Up(备用 Win+Alt+Up): {r_up}");
-        bool r_down = _hotkeys.Register(113, HotkeyManager.MOD_WIN | HotkeyManager.MOD_NOREPEAT, 0x28, () => MoveFocusedWindow(3));
-        if (!r_down) { r_down = _hotkeys.Register(133, HotkeyManager.MOD_WIN | HotkeyManager.MOD_ALT | HotkeyManager.MOD_NOREPEAT, 0x28, () => MoveFocusedWindow(3)); if (r_down) MoveUsesAltFallback = true; }
-        log.AppendLine($"Win+Down(备用 Win+Alt+Down): {r_down}");
+        bool leftOk = _hotkeys.Register(110, HotkeyManager.MOD_WIN | HotkeyManager.MOD_NOREPEAT, 0x25, () => MoveFocusedWindow(0));
+        if (!leftOk) { leftOk = _hotkeys.Register(130, HotkeyManager.MOD_WIN | HotkeyManager.MOD_ALT | HotkeyManager.MOD_NOREPEAT, 0x25, () => MoveFocusedWindow(0)); if (leftOk) MoveUsesAltFallback = true; }
+        log.AppendLine($"Win+Left(备用 Win+Alt+Left): {leftOk}");
+        bool rightOk = _hotkeys.Register(111, HotkeyManager.MOD_WIN | HotkeyManager.MOD_NOREPEAT, 0x27, () => MoveFocusedWindow(1));
+        if (!rightOk) { rightOk = _hotkeys.Register(131, HotkeyManager.MOD_WIN | HotkeyManager.MOD_ALT | HotkeyManager.MOD_NOREPEAT, 0x27, () => MoveFocusedWindow(1)); if (rightOk) MoveUsesAltFallback = true; }
+        log.AppendLine($"Win+Right(备用 Win+Alt+Right): {rightOk}");
+        bool upOk = _hotkeys.Register(112, HotkeyManager.MOD_WIN | HotkeyManager.MOD_NOREPEAT, 0x26, () => MoveFocusedWindow(2));
+        if (!upOk) { upOk = _hotkeys.Register(132, HotkeyManager.MOD_WIN | HotkeyManager.MOD_ALT | HotkeyManager.MOD_NOREPEAT, 0x26, () => MoveFocusedWindow(2)); if (upOk) MoveUsesAltFallback = true; }
+        log.AppendLine($"Win+Up(备用 Win+Alt+Up): {upOk}");
+        bool downOk = _hotkeys.Register(113, HotkeyManager.MOD_WIN | HotkeyManager.MOD_NOREPEAT, 0x28, () => MoveFocusedWindow(3));
+        if (!downOk) { downOk = _hotkeys.Register(133, HotkeyManager.MOD_WIN | HotkeyManager.MOD_ALT | HotkeyManager.MOD_NOREPEAT, 0x28, () => MoveFocusedWindow(3)); if (downOk) MoveUsesAltFallback = true; }
+        log.AppendLine($"Win+Down(备用 Win+Alt+Down): {downOk}");
 
         // 注册结果落盘，便于诊断哪些热键可用
         try
