@@ -153,9 +153,8 @@ public partial class SettingsWindow : Window
         // maximized size is the whole monitor.
         if (msg == WM_GETMINMAXINFO)
         {
-            const uint MONITOR_DEFAULTTONEAREST = 2;
             var mmi = Marshal.PtrToStructure<MINMAXINFO>(lParam);
-            var hMon = NativeMethods.MonitorFromWindow(hwnd, MONITOR_DEFAULTTONEAREST);
+            var hMon = NativeMethods.MonitorFromWindow(hwnd, NativeMethods.MONITOR_DEFAULTTONEAREST);
             var mi = new NativeMethods.MONITORINFO { cbSize = Marshal.SizeOf<NativeMethods.MONITORINFO>() };
             if (NativeMethods.GetMonitorInfo(hMon, ref mi))
             {
